@@ -1,0 +1,21 @@
+using System;
+using Plugin.App.LogEventSinks;
+using Serilog;
+using Serilog.Configuration;
+using Serilog.Core;
+using Serilog.Events;
+
+namespace Plugin.App.Extensions
+{
+    public static class LoggerSinkConfigurationExtensions
+    {
+        public static LoggerConfiguration IikoSink
+        (
+            this LoggerSinkConfiguration loggerConfiguration,
+            IFormatProvider formatProvider = null
+        )
+        {
+            return loggerConfiguration.Sink(new IikoSink(formatProvider));
+        }
+    }
+}
