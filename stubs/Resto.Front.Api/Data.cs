@@ -186,7 +186,6 @@ namespace Resto.Front.Api.Data.Organization.Sections
 {
     public interface IPrinterRef
     {
-        string Name { get; }
     }
 }
 
