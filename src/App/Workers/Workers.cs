@@ -23,9 +23,9 @@ namespace Plugin.App.Workers
             try
             {
                 var queue = PluginContext.NewPayRequestCacheQueue;
+                var client = PluginContext.PaymentRestClient;
                 while (queue.TryDequeue(out var request))
                 {
-                    var client = PluginContext.PaymentRestClient;
                     var response = request.Type == NewPayRequestType.Return ? client.Return(request.SaleToken) : client.Cancel();
                     if (response.Code == FpsResponseCode.Error && response.CodeError == FpsResponseCodeError.Ok)
                     {
