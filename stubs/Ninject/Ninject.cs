@@ -1,5 +1,6 @@
 // Stand-in for the Ninject DI container: the kernel, modules and binding syntax that the plug-in uses.
 // Bindings are transient unless told otherwise; a later binding of the same service and name wins.
+// Disposing the kernel disposes the singletons it has created.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,7 +13,7 @@ namespace Ninject
         IKernel Kernel { get; }
     }
 
-    public interface IKernel
+    public interface IKernel : IDisposable
     {
         BindingBuilder<T> Bind<T>();
         T Get<T>();
@@ -26,7 +27,7 @@ namespace Ninject
         }
     }
 
-    public class BindingBuilder<T>
+    public class BindingBuilder<T> : IDisposable
     {
         private readonly object _sync = new object();
         private Func<IContext, T> _method;
@@ -77,6 +78,17 @@ namespace Ninject
                 return _instance;
             }
         }
+
+        public void Dispose()
+        {
+            lock (_sync)
+            {
+                if (_created)
+                    (_instance as IDisposable)?.Dispose();
+                _created = false;
+                _instance = default;
+            }
+        }
     }
 
     public class StandardKernel : IKernel, IContext
@@ -112,6 +124,16 @@ namespace Ninject
             if (binding == null)
                 throw new ActivationException($"No binding for {typeof(T)}{(name == null ? "" : $" named '{name}'")}.");
             return binding.Resolve(this);
+        }
+
+        public void Dispose()
+        {
+            lock (_bindings)
+            {
+                foreach (var binding in _bindings.OfType<IDisposable>())
+                    binding.Dispose();
+                _bindings.Clear();
+            }
         }
     }
 }

@@ -18,12 +18,14 @@ namespace Plugin.App.DependencyInjection.Controllers
 
         public void ResetModule()
         {
+            Kernel?.Dispose();
             Kernel = new StandardKernel(Module);
         }
 
 
         public void SetModule(NinjectModule ninjectModule)
         {
+            Kernel?.Dispose();
             Kernel = new StandardKernel(ninjectModule);
         }
 
@@ -36,7 +38,10 @@ namespace Plugin.App.DependencyInjection.Controllers
         protected virtual void Dispose(bool disposing)
         {
             if (disposing)
+            {
+                Kernel?.Dispose();
                 Module?.Dispose();
+            }
         }
 
 

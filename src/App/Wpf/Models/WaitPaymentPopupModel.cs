@@ -31,6 +31,8 @@ namespace Plugin.App.Wpf.Models
         private string _paymentQrCodeLink;
         private FpsPaymentSocketClient _socket;
         private Timer _timerPaymentCancel;
+        private DispatcherTimer _timer;
+        private readonly object _closingLock = new object();
         private int _reconnectAttemptsNumber;
 
         private Action _onCancel;
@@ -149,10 +151,25 @@ namespace Plugin.App.Wpf.Models
         
         private void CreateTimer()
         {
-            var timer = new DispatcherTimer {Interval = TimeSpan.FromSeconds(1)};
-            timer.Tick += TimerTick;
+            _timer = new DispatcherTimer {Interval = TimeSpan.FromSeconds(1)};
+            _timer.Tick += TimerTick;
             _timerTimeSpan = TimeSpan.Zero;
-            timer.Start();
+            _timer.Start();
+        }
+
+        // Оплата, отмена по таймеру и ручное подтверждение приходят из разных потоков: завершает заказ только первое
+        private bool BeginClosing()
+        {
+            lock (_closingLock)
+            {
+                if (IsClosing)
+                {
+                    return false;
+                }
+
+                IsClosing = true;
+                return true;
+            }
         }
 
         private void CreatePayment()
@@ -266,6 +283,11 @@ namespace Plugin.App.Wpf.Models
                 };
                 _socket.ErrorEvent = () =>
                 {
+                    if (!BeginClosing())
+                    {
+                        return;
+                    }
+
                     Operation.AddErrorMessage($"Потеряна связь с NewPay! Невозможно подтвердить платеж автоматически.",
                         "FpsPlugin", timeout: TimeSpan.FromSeconds(10));
                     
@@ -323,7 +345,10 @@ namespace Plugin.App.Wpf.Models
 
         public void OnPaymentCompleted()
         {
-            IsClosing = true;
+            if (!BeginClosing())
+            {
+                return;
+            }
 
             GuestPaymentView?.Dispatcher.Invoke(new Action(() =>  { GuestPaymentView?.DataContext.Model.ShowGratitude(); }));
 
@@ -337,10 +362,8 @@ namespace Plugin.App.Wpf.Models
         public void OnOfflinePaymentCompleted()
         {
             WaitPaymentPopupView.WindowState = WindowState.Minimized;
-            if (ViewManager.ShowYesNoPopup("", "Вы уверены\nчто хотите подтвердить оплату в ручном режиме?"))
+            if (ViewManager.ShowYesNoPopup("", "Вы уверены\nчто хотите подтвердить оплату в ручном режиме?") && BeginClosing())
             {
-                IsClosing = true;
-
                 GuestPaymentView?.Dispatcher.Invoke(new Action(() => { GuestPaymentView?.DataContext.Model.ShowGratitude(); }));
 
                 PluginContext.Logger.Warning($"Платеж успешно проведен в офлайн режиме для заказа №{Order.Number}");
@@ -354,7 +377,10 @@ namespace Plugin.App.Wpf.Models
 
         public void OnPaymentCancel()
         {
-            IsClosing = true;
+            if (!BeginClosing())
+            {
+                return;
+            }
 
             GuestPaymentView?.Dispatcher.Invoke(new Action(() => { GuestPaymentView?.DataContext.Model.ShowCancel(); }));
             
@@ -502,6 +528,8 @@ namespace Plugin.App.Wpf.Models
                     _onCancel = null;
                     _onOnline = null;
                     _onOffline = null;
+
+                    _timer?.Stop();
                     
                     if (_timerPaymentCancel != null)
                     {
