@@ -60,9 +60,9 @@ namespace Plugin
 
         #region iikoPos View Controller
 
-        public static IViewSession ViewController => Kernel.Get<IViewSession>("ViewControllerFirst");
+        public static IViewSession ViewController => Kernel.Get<IViewSession>(PluginContextModule.ViewControllerFirst);
 
-        public static IViewSession ViewControllerSecond => Kernel.Get<IViewSession>("ViewControllerSecond");
+        public static IViewSession ViewControllerSecond => Kernel.Get<IViewSession>(PluginContextModule.ViewControllerSecond);
 
         #endregion
 
@@ -149,27 +149,26 @@ namespace Plugin
                 .Bind<ILogger>()
                 .ToMethod(context =>
                     new LoggerConfiguration()
-                        .Enrich.WithProperty("ProjectName", "iiko-Fps")
-                        .Enrich.WithProperty("ProjectName", "iiko-Fps")
-                        .Enrich.WithProperty("SourceName", "plugin")
-                        .Enrich.WithProperty("ReleaseVersion", "1.1.0.641192509")
-                        .Enrich.WithProperty("ReleaseType", "dev")
+                        .Enrich.WithProperty("ProjectName", Consts.ProjectName)
+                        .Enrich.WithProperty("SourceName", Consts.SourceName)
+                        .Enrich.WithProperty("ReleaseVersion", Consts.ReleaseVersion)
+                        .Enrich.WithProperty("ReleaseType", Consts.ReleaseType)
                         .Enrich.WithProperty("Server", FpsConfig.Server)
                         .Enrich.WithProperty("MachineToken", FpsConfig.MachineToken)
-                        .WriteTo.Http("https://logs.example", queueLimitBytes: null)
+                        .WriteTo.Http(Consts.ElkUrl, queueLimitBytes: null)
                         .WriteTo.Sentry(o =>
                         {
                             o.Dsn = "https://SENTRY_PUBLIC_KEY@sentry.example/0";
                             o.SendDefaultPii = true;
                             o.StackTraceMode = Sentry.StackTraceMode.Enhanced;
-                            o.Environment = "dev";
-                            o.Release = "1.1.0.641192509";
+                            o.Environment = Consts.ReleaseType;
+                            o.Release = Consts.ReleaseVersion;
                             o.MinimumBreadcrumbLevel = Serilog.Events.LogEventLevel.Warning;
                             o.MinimumEventLevel = Serilog.Events.LogEventLevel.Warning;
-                            o.DefaultTags.Add("ProjectName", "iiko-Fps");
-                            o.DefaultTags.Add("SourceName", "plugin");
-                            o.DefaultTags.Add("ReleaseVersion", "1.1.0.641192509");
-                            o.DefaultTags.Add("ReleaseType", "dev");
+                            o.DefaultTags.Add("ProjectName", Consts.ProjectName);
+                            o.DefaultTags.Add("SourceName", Consts.SourceName);
+                            o.DefaultTags.Add("ReleaseVersion", Consts.ReleaseVersion);
+                            o.DefaultTags.Add("ReleaseType", Consts.ReleaseType);
                             o.DefaultTags.Add("Server", FpsConfig.Server);
                             o.DefaultTags.Add("MachineToken", FpsConfig.MachineToken);
                         })

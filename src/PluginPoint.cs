@@ -27,7 +27,7 @@ namespace Plugin
 
                 try
                 {
-                    PluginContext.Registry.WriteRegistryValue(PluginVersionRegistryKey, "1.1.0.641192509");
+                    PluginContext.Registry.WriteRegistryValue(PluginVersionRegistryKey, Consts.ReleaseVersion);
                 }
                 catch (UnauthorizedAccessException e)
                 {
