@@ -205,9 +205,9 @@ namespace Plugin.App.Wpf.Models
                             var priceCompoundItem = compoundItem.PrimaryComponent?.Price ?? 0;
                             priceCompoundItem += compoundItem.SecondaryComponent?.Price ?? 0;
                             priceCompoundItem += compoundItem.CommonModifiers?.Sum(modifier => modifier.ResultSum) ?? 0;
-                            priceCompoundItem += compoundItem.AvailableCommonGroupModifiers?.Sum(modifier => modifier.Items.Sum(childModifer => childModifer.Product?.Price)) ?? 0;
+                            priceCompoundItem += compoundItem.AvailableCommonGroupModifiers?.Sum(modifier => modifier.Items.Sum(childModifier => childModifier.Product?.Price)) ?? 0;
                             priceCompoundItem += compoundItem.AvailableCommonSimpleModifiers?.Sum(modifier => modifier.Product.Price) ?? 0;
-                            priceCompoundItem += compoundItem.AvailableComponentGroupModifiers?.Sum(modifier => modifier.Items.Sum(childModifer => childModifer.Product?.Price)) ?? 0;
+                            priceCompoundItem += compoundItem.AvailableComponentGroupModifiers?.Sum(modifier => modifier.Items.Sum(childModifier => childModifier.Product?.Price)) ?? 0;
                             priceCompoundItem += compoundItem.AvailableComponentSimpleModifiers?.Sum(modifier => modifier.Product.Price) ?? 0;
                             
                             return new OrderItem
@@ -288,8 +288,8 @@ namespace Plugin.App.Wpf.Models
                         return;
                     }
 
-                    Operation.AddErrorMessage($"Потеряна связь с NewPay! Невозможно подтвердить платеж автоматически.",
-                        "FpsPlugin", timeout: TimeSpan.FromSeconds(10));
+                    Operation.AddErrorMessage("Потеряна связь с NewPay! Невозможно подтвердить платеж автоматически.",
+                        Consts.PluginName, timeout: TimeSpan.FromSeconds(10));
                     
                     _onCancel?.Invoke();
                     OnClose();
@@ -297,14 +297,14 @@ namespace Plugin.App.Wpf.Models
                 _socket.DisconnectedEvent = () =>
                 {
                     Operation.AddErrorMessage($"Потеряна связь с NewPay! Невозможно подтвердить платеж автоматически. Попытка повторного подключения №{++_reconnectAttemptsNumber}.", 
-                        "FpsPlugin", timeout: TimeSpan.FromSeconds(10));
+                        Consts.PluginName, timeout: TimeSpan.FromSeconds(10));
 
                     GuestPaymentView?.Dispatcher.Invoke(new Action(() => { GuestPaymentView?.DataContext.Model.ShowNoInternet(); }));
                 };
                 _socket.ReconnectedEvent = () =>
                 {
-                    Operation.AddNotificationMessage($"Cвязь с NewPay востановлена",
-                        "FpsPlugin", timeout: TimeSpan.FromSeconds(5));
+                    Operation.AddNotificationMessage("Cвязь с NewPay востановлена",
+                        Consts.PluginName, timeout: TimeSpan.FromSeconds(5));
 
                     GuestPaymentView?.Dispatcher.Invoke(new Action(() => { GuestPaymentView?.DataContext.Model.ShowYesInternet(); }));
 
@@ -321,12 +321,12 @@ namespace Plugin.App.Wpf.Models
                 
                 ShowGuestPaymentView();
             }
-            else if (fpsResponse is null || (int) fpsResponse.CodeError != 0)
+            else if (fpsResponse is null || fpsResponse.CodeError != FpsResponseCodeError.Ok)
             {
                 if (fpsResponse is not null)
                 {
                     PluginContext.Logger.Warning("Ошибка NewPay: [{RespCodeError}] {RespError}", (int)fpsResponse.CodeError, fpsResponse.Error);
-                    Operation.AddErrorMessage($"Ошибка NewPay: [{(int)fpsResponse?.CodeError}] {fpsResponse?.Error}", "FpsPlugin");
+                    Operation.AddErrorMessage($"Ошибка NewPay: [{(int)fpsResponse.CodeError}] {fpsResponse.Error}", Consts.PluginName);
                 }
             
                 _onCancel?.Invoke();
@@ -336,7 +336,7 @@ namespace Plugin.App.Wpf.Models
             {
                 PluginContext.Logger.Warning("Нет доступа к сервису NewPay");
                 
-                Operation.AddErrorMessage("Не удалось получить доступ к NewPay. Попробуйте повторить оплату или предложите другой способ", "FpsPlugin", timeout: TimeSpan.FromSeconds(15));
+                Operation.AddErrorMessage("Не удалось получить доступ к NewPay. Попробуйте повторить оплату или предложите другой способ", Consts.PluginName, timeout: TimeSpan.FromSeconds(15));
 
                 _onCancel?.Invoke();
                 OnClose();
@@ -353,7 +353,7 @@ namespace Plugin.App.Wpf.Models
             GuestPaymentView?.Dispatcher.Invoke(new Action(() =>  { GuestPaymentView?.DataContext.Model.ShowGratitude(); }));
 
             PluginContext.Logger.Information("Платеж успешно проведен для заказа №{OrderNumber}", Order.Number);
-            Operation.AddNotificationMessage("Оплата через NewPay завершена успешно", "FpsPlugin", timeout: TimeSpan.FromSeconds(15));
+            Operation.AddNotificationMessage("Оплата через NewPay завершена успешно", Consts.PluginName, timeout: TimeSpan.FromSeconds(15));
             
             _onOnline?.Invoke(Price, _saleToken);
             OnClose();
@@ -367,7 +367,7 @@ namespace Plugin.App.Wpf.Models
                 GuestPaymentView?.Dispatcher.Invoke(new Action(() => { GuestPaymentView?.DataContext.Model.ShowGratitude(); }));
 
                 PluginContext.Logger.Warning($"Платеж успешно проведен в офлайн режиме для заказа №{Order.Number}");
-                Operation.AddNotificationMessage("Оплата через NewPay завершена в офлайн режиме", "FpsPlugin", timeout: TimeSpan.FromSeconds(15));
+                Operation.AddNotificationMessage("Оплата через NewPay завершена в офлайн режиме", Consts.PluginName, timeout: TimeSpan.FromSeconds(15));
             
                 _onOffline?.Invoke(Price, _saleToken);
                 OnClose();
@@ -385,7 +385,7 @@ namespace Plugin.App.Wpf.Models
             GuestPaymentView?.Dispatcher.Invoke(new Action(() => { GuestPaymentView?.DataContext.Model.ShowCancel(); }));
             
             PluginContext.Logger.Warning("Платеж отменен для заказа №{OrderNumber}", Order?.Number);
-            Operation?.AddNotificationMessage("Оплата через NewPay была отменена", "FpsPlugin", timeout: TimeSpan.FromSeconds(15));
+            Operation?.AddNotificationMessage("Оплата через NewPay была отменена", Consts.PluginName, timeout: TimeSpan.FromSeconds(15));
             
             PluginContext.PaymentRestClient.Cancel();
 
@@ -442,7 +442,7 @@ namespace Plugin.App.Wpf.Models
 
                 if (checkPaymentResponse.Code == FpsResponseCode.Error)
                 {
-                    PluginContext.Operations.AddErrorMessage("Не удалось получить статус оплаты по заказу. Пожалуйста, нажмите на кнопку “Отмена и возврат средств“ и предложите гостю другой способ оплаты.", "FpsPlugin", timeout: TimeSpan.FromSeconds(10));
+                    PluginContext.Operations.AddErrorMessage("Не удалось получить статус оплаты по заказу. Пожалуйста, нажмите на кнопку “Отмена и возврат средств“ и предложите гостю другой способ оплаты.", Consts.PluginName, timeout: TimeSpan.FromSeconds(10));
                     
                     PluginContext.Logger.Error("Не удалось получить статус оплаты по заказу {@CheckPaymentResponse}", checkPaymentResponse);
                 }
@@ -452,7 +452,7 @@ namespace Plugin.App.Wpf.Models
                 }
                 else
                 {
-                    PluginContext.Operations.AddNotificationMessage("Оплата еще не произведена.", "FpsPlugin", timeout: TimeSpan.FromSeconds(10));
+                    PluginContext.Operations.AddNotificationMessage("Оплата еще не произведена.", Consts.PluginName, timeout: TimeSpan.FromSeconds(10));
                 }
             }
             catch (Exception e)
@@ -533,7 +533,7 @@ namespace Plugin.App.Wpf.Models
                     
                     if (_timerPaymentCancel != null)
                     {
-                        _timerPaymentCancel?.Dispose();
+                        _timerPaymentCancel.Dispose();
                         _timerPaymentCancel = null;
                     }
 
