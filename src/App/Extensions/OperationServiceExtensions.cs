@@ -35,14 +35,14 @@ namespace Plugin.App.Extensions
             if (operationService == null)
                 throw new ArgumentNullException(nameof(operationService));
 
-            var printD = operationService.TryGetDocumentPrinter();
+            var printer = operationService.TryGetDocumentPrinter();
             try
             {
                 var document = new Document
                 {
                     Markup = element,
                 };
-                operationService.Print(printD, document);
+                operationService.Print(printer, document);
                 PluginContext.Logger.Information("Document print: {@DocumentMarkup}", document.Markup);
             }
             catch (Exception e)

@@ -6,20 +6,20 @@ namespace Plugin.App.DependencyInjection.Controllers
 {
     public class NinjectController : IDisposable
     {
-        private readonly NinjectModule Module;
+        private readonly NinjectModule _module;
 
         public IKernel Kernel { get; private set; }
 
-        public NinjectController(NinjectModule modul)
+        public NinjectController(NinjectModule module)
         {
-            Module = modul;
+            _module = module;
             ResetModule();
         }
 
         public void ResetModule()
         {
             Kernel?.Dispose();
-            Kernel = new StandardKernel(Module);
+            Kernel = new StandardKernel(_module);
         }
 
 
@@ -40,7 +40,7 @@ namespace Plugin.App.DependencyInjection.Controllers
             if (disposing)
             {
                 Kernel?.Dispose();
-                Module?.Dispose();
+                _module?.Dispose();
             }
         }
 

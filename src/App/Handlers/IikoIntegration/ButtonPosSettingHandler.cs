@@ -12,7 +12,7 @@ namespace Plugin.App.Handlers.IikoIntegration
 {
     public class ButtonPosSettingHandler : IDisposable
     {
-        private Thread _wmThread;
+        private Thread _windowThread;
         private Window _window;
 
         public ButtonPosSettingHandler()
@@ -22,7 +22,7 @@ namespace Plugin.App.Handlers.IikoIntegration
 
         private void ShowPosSetting(IViewManager viewManager, IReceiptPrinter receiptPrinter)
         {
-            _wmThread = new Thread(() =>
+            _windowThread = new Thread(() =>
             {
                 _window = MvvmFactory.CreateWindow(
                     new SettingPosModel(viewManager, PluginContext.Logger, PluginContext.PosRestClient),
@@ -31,17 +31,17 @@ namespace Plugin.App.Handlers.IikoIntegration
                 _window.ShowDialog();
             });
 
-            _wmThread.TrySetApartmentState(ApartmentState.STA);
-            _wmThread.Start();
-            _wmThread.Join();
+            _windowThread.TrySetApartmentState(ApartmentState.STA);
+            _windowThread.Start();
+            _windowThread.Join();
         }
 
         public void Dispose()
         {
-            if (_wmThread?.ThreadState == ThreadState.Running)
+            if (_windowThread?.ThreadState == ThreadState.Running)
             {
-                _wmThread?.Abort();
-                _wmThread = null;
+                _windowThread?.Abort();
+                _windowThread = null;
             }
 
             _window = null;

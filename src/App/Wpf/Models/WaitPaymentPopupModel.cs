@@ -26,7 +26,7 @@ namespace Plugin.App.Wpf.Models
     {
         #region Fields
 
-        private readonly decimal Price;
+        private readonly decimal _price;
         private string _saleToken;
         private string _paymentQrCodeLink;
         private FpsPaymentSocketClient _socket;
@@ -120,9 +120,9 @@ namespace Plugin.App.Wpf.Models
             CheckPaymentPreloaderVisibility = Visibility.Collapsed;
             ManualPaymentButtonVisibility = PluginContext.FpsConfig.ManualPayment ? Visibility.Visible : Visibility.Collapsed;
             
-            Price = paymentSum;
+            _price = paymentSum;
             
-            if (Price <= 0m)
+            if (_price <= 0m)
             {
                 PluginContext.Logger.Warning("Pending payment started with zero price or no added payment");
             }
@@ -232,7 +232,7 @@ namespace Plugin.App.Wpf.Models
                 PluginContext.Logger.Error(e, e.Message);
             }
             
-            var fpsResponse = PluginContext.PaymentRestClient.Create(Price, orderItems);
+            var fpsResponse = PluginContext.PaymentRestClient.Create(_price, orderItems);
 
             if (fpsResponse is not null && fpsResponse.Code == FpsResponseCode.Ok)
             {
@@ -355,7 +355,7 @@ namespace Plugin.App.Wpf.Models
             PluginContext.Logger.Information("Платеж успешно проведен для заказа №{OrderNumber}", Order.Number);
             Operation.AddNotificationMessage("Оплата через NewPay завершена успешно", Consts.PluginName, timeout: TimeSpan.FromSeconds(15));
             
-            _onOnline?.Invoke(Price, _saleToken);
+            _onOnline?.Invoke(_price, _saleToken);
             OnClose();
         }
 
@@ -369,7 +369,7 @@ namespace Plugin.App.Wpf.Models
                 PluginContext.Logger.Warning($"Платеж успешно проведен в офлайн режиме для заказа №{Order.Number}");
                 Operation.AddNotificationMessage("Оплата через NewPay завершена в офлайн режиме", Consts.PluginName, timeout: TimeSpan.FromSeconds(15));
             
-                _onOffline?.Invoke(Price, _saleToken);
+                _onOffline?.Invoke(_price, _saleToken);
                 OnClose();
             }
             WaitPaymentPopupView.WindowState = WindowState.Maximized;
@@ -479,7 +479,7 @@ namespace Plugin.App.Wpf.Models
                                 Operation.GetHostRestaurant().CompanyName,
                                 Order.Number,
                                 Order.OpenTime,
-                                Price,
+                                _price,
                                 _paymentQrCodeLink));
                     }).Start();
                 }
