@@ -40,7 +40,7 @@ namespace Plugin.App.Handlers.IikoIntegration
         {
             if (_windowThread?.ThreadState == ThreadState.Running)
             {
-                _windowThread?.Abort();
+                _windowThread.Abort();
                 _windowThread = null;
             }
 

@@ -26,10 +26,10 @@ namespace Plugin.App.Wpf.Views
             {
                 if (!status)
                 {
-                    this?.Close();
+                    Close();
                     return;
                 }
-                this.WindowState = ((this.WindowState == WindowState.Normal) ? WindowState.Minimized : WindowState.Normal);
+                this.WindowState = this.WindowState == WindowState.Normal ? WindowState.Minimized : WindowState.Normal;
             }));
         }
 
